@@ -1,0 +1,9 @@
+using System.Management.Automation;
+
+namespace PowerShellCmdletsRestServer
+{
+    public class GetCALMERIAManagedRemoteHost_Model : MainModel
+    {
+
+    }
+}

@@ -1,0 +1,17 @@
+using System.Management.Automation;
+using Newtonsoft.Json.Linq;
+
+namespace PowerShellCmdletsRestServer
+{
+    public class GetCALMERIANicPartFunctionConfig_Model : MainModel
+    {
+		public string AdapterHandle { get; set; }
+
+		public string FunctionHandle { get; set; }
+
+		public string PortNumber { get; set; }
+
+		public string FunctionNumber { get; set; }
+
+    }
+}
