@@ -213,7 +213,7 @@ namespace PowerShellCmdletsRestServer
                 Collection<PSObject> psObjects = ps.AddScript("(Get-ItemProperty -Path 'HKLM:\\System\\CurrentControlSet\\Control\\Session Manager\\Environment').PSModulePath").Invoke();
                 foreach (PSObject psObject in psObjects)
                 {
-                    psModulePath += psObject.ToString();
+                    psModulePath += psObject?.ToString();
                 }
 
                 logger.write("psModulePath from registry: " + psModulePath);

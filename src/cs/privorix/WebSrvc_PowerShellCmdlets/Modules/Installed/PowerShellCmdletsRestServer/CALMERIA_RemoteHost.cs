@@ -1,7 +1,6 @@
 using Nancy;
 using Nancy.ModelBinding;
 using Nancy.Security;
-using BComponents;
 using Nancy.Responses;
 using Autofac;
 using Newtonsoft.Json;

@@ -1,9 +1,0 @@
-using System.Management.Automation;
-
-namespace PowerShellCmdletsRestServer
-{
-    public class GetCALMERIAManagedRemoteHost_Model : MainModel
-    {
-
-    }
-}
