@@ -47,9 +47,9 @@ EntryPoint.logger.write("exePath: " + exePath);
 EntryPoint.logger.write("sc create \"" + SERVICE_NAME + "\" binPath= \"" + exePath + "\"");
 EntryPoint.logger.write("sc description \"" + SERVICE_NAME + "\" \"" + SERVICE_DESCRIP + "\"");
 EntryPoint.logger.write("sc config \"" + SERVICE_NAME + "\" start=auto");
-      System.Diagnostics.Process.Start("sc", "create \"" + SERVICE_NAME + "\" binPath= \"" + exePath + "\"");
-      System.Diagnostics.Process.Start("sc", "description \"" + SERVICE_NAME + "\" \"" + SERVICE_DESCRIP + "\"");
-      System.Diagnostics.Process.Start("sc", "config \"" + SERVICE_NAME + "\" start=auto");
+      System.Diagnostics.Process.Start("sc", "create \"" + SERVICE_NAME + "\" binPath= \"" + exePath + "\"").WaitForExit();
+      System.Diagnostics.Process.Start("sc", "description \"" + SERVICE_NAME + "\" \"" + SERVICE_DESCRIP + "\"").WaitForExit();
+      System.Diagnostics.Process.Start("sc", "config \"" + SERVICE_NAME + "\" start=auto").WaitForExit();
     }
 
     public static void UninstallService()
@@ -58,7 +58,7 @@ EntryPoint.logger.write("sc config \"" + SERVICE_NAME + "\" start=auto");
       {
         return;
       }
-      System.Diagnostics.Process.Start("sc", "delete \"" + SERVICE_NAME + "\"");
+      System.Diagnostics.Process.Start("sc", "delete \"" + SERVICE_NAME + "\"").WaitForExit();
     }
 
     public static void StartService()
@@ -67,7 +67,7 @@ EntryPoint.logger.write("sc config \"" + SERVICE_NAME + "\" start=auto");
       {
         return;
       }
-      System.Diagnostics.Process.Start("sc", "start \"" + SERVICE_NAME + "\"");
+      System.Diagnostics.Process.Start("sc", "start \"" + SERVICE_NAME + "\"").WaitForExit();
     }
 
     public static void StopService()
@@ -76,7 +76,7 @@ EntryPoint.logger.write("sc config \"" + SERVICE_NAME + "\" start=auto");
       {
         return;
       }
-      System.Diagnostics.Process.Start("sc", "stop \"" + SERVICE_NAME + "\"");
+      System.Diagnostics.Process.Start("sc", "stop \"" + SERVICE_NAME + "\"").WaitForExit();
     }
   }
 
