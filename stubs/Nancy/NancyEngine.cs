@@ -21,7 +21,7 @@ namespace Nancy
         private readonly Pipelines pipelines = new Pipelines();
         private readonly TinyIoCContainer container;
         private readonly IModelBinder[] modelBinders;
-        private readonly List<KeyValuePair<Type, Route>> routes = new List<KeyValuePair<Type, Route>>();
+        private readonly List<KeyValuePair<Type, Route>> routes;
 
         public NancyEngine(DefaultNancyBootstrapper bootstrapper)
         {
@@ -32,13 +32,11 @@ namespace Nancy
             bootstrapper.ApplicationStartup(container, pipelines);
 
             modelBinders = container.Implementations(typeof(IModelBinder)).Select(t => (IModelBinder) container.Resolve(t)).ToArray();
-            foreach (Type moduleType in container.Implementations(typeof(NancyModule)))
-            {
-                foreach (Route route in ((NancyModule) container.Resolve(moduleType)).Routes)
-                {
-                    routes.Add(new KeyValuePair<Type, Route>(moduleType, route));
-                }
-            }
+            /* Literal routes win over routes with captures. */
+            routes = container.Implementations(typeof(NancyModule))
+                              .SelectMany(t => ((NancyModule) container.Resolve(t)).Routes.Select(r => new KeyValuePair<Type, Route>(t, r)))
+                              .OrderBy(r => r.Value.CaptureCount)
+                              .ToList();
         }
 
         public async Task<Response> HandleRequest(NancyContext context)
@@ -65,10 +63,10 @@ namespace Nancy
             return context.Response;
         }
 
-        /* Literal routes win over routes with captures; a new module instance serves each request. */
+        /* A new module instance serves each request. */
         private async Task<Response> InvokeRoute(NancyContext context)
         {
-            foreach (var entry in routes.OrderBy(r => r.Value.CaptureCount))
+            foreach (var entry in routes)
             {
                 IDictionary<string, string> captures = entry.Value.Match(context.Request.Method, context.Request.Path);
                 if (captures == null)

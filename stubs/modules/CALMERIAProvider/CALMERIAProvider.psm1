@@ -167,6 +167,14 @@ function Test-Reference($State, [string]$Name, [string]$Value)
     $false
 }
 
+# Requests run in runspaces of their own in one process: one cmdlet (or module import) at a time
+# reads and writes the state, and makes the types and the help.
+function Invoke-Locked([scriptblock]$Script)
+{
+    [System.Threading.Monitor]::Enter([AppDomain]::CurrentDomain)
+    try { & $Script } finally { [System.Threading.Monitor]::Exit([AppDomain]::CurrentDomain) }
+}
+
 function Write-CALMERIAError([string]$Message, [string]$Category = 'ObjectNotFound')
 {
     $exception = New-Object System.ArgumentException $Message
@@ -177,22 +185,6 @@ function Write-CALMERIAError([string]$Message, [string]$Category = 'ObjectNotFou
 #endregion
 
 #region typed objects
-
-# The agent answers objects whose properties are real properties: one class a noun, made from the inventory.
-if (-not ('CALMERIAProvider.CALMERIAAdapter' -as [type]))
-{
-    $seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
-    $classes = foreach ($noun in $seed.PSObject.Properties)
-    {
-        $properties = foreach ($property in @($noun.Value)[0].PSObject.Properties)
-        {
-            $type = if ($property.Value -is [array]) { 'string[]' } else { 'string' }
-            "public $type $($property.Name) { get; set; }"
-        }
-        "public class $($noun.Name) { $($properties -join ' ') public string PSComputerName { get; set; } }"
-    }
-    Add-Type -TypeDefinition "namespace CALMERIAProvider { $($classes -join "`n") }"
-}
 
 function ConvertTo-CALMERIAObject([string]$Noun, $Object, $CimSession)
 {
@@ -616,32 +608,50 @@ foreach ($line in ($script:CmdletTable -split "`r?`n" | Where-Object { $_.Trim()
 
 # The cmdlets' help is MAML (as the vendor's is), written once from the table into the temp folder.
 $script:HelpFile = Join-Path ([IO.Path]::GetTempPath()) ('CALMERIAProvider-help-{0}.xml' -f (Get-Item -LiteralPath $PSCommandPath).LastWriteTimeUtc.Ticks)
-if (-not (Test-Path -LiteralPath $script:HelpFile))
-{
-    $seedState = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
-    $commands = foreach ($name in $script:Cmdlets.Keys)
+
+Invoke-Locked {
+    # The agent answers objects whose properties are real properties: one class a noun, made from the inventory.
+    if (-not ('CALMERIAProvider.CALMERIAAdapter' -as [type]))
     {
-        $spec = $script:Cmdlets[$name]
-        $first = $spec.Parameters[0].Name
-        $example = @($seedState.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
-        $exampleValue = if ($example) { $example.$first } else { 'HOST_0' }
-        $link = if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" } else { 'about_CALMERIAProvider' }
-        $behaviour = switch ($spec.Kind)
+        $seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
+        $classes = foreach ($noun in $seed.PSObject.Properties)
         {
-            'Get' { "Returns the $($spec.Noun) objects that match the handles given (all of them when none is given), and writes an error when none matches." }
-            'Save' { "Writes the $($spec.Noun) objects that match the handles given to the XML file, and writes an error when none matches." }
-            'SetXml' { "Reads the XML file (an error when it is missing, not valid XML or of another kind) and applies each of its items to the $($spec.Noun) object it names." }
-            'Set' { "Changes the given settings of the $($spec.Noun) object named by $first." }
-            'Add' { "Adds a $($spec.Noun) object made from the values given, after checking the handles it refers to." }
-            'Remove' { "Removes the $($spec.Noun) objects that match all the values given, and writes an error when none matches." }
-            default { "Works on the $($spec.Noun) objects of the host named by the parameters, and checks its input first." }
+            $properties = foreach ($property in @($noun.Value)[0].PSObject.Properties)
+            {
+                $type = if ($property.Value -is [array]) { 'string[]' } else { 'string' }
+                "public $type $($property.Name) { get; set; }"
+            }
+            "public class $($noun.Name) { $($properties -join ' ') public string PSComputerName { get; set; } }"
         }
-        $parameters = foreach ($parameter in @($spec.Parameters) + [pscustomobject]@{ Name = 'CimSession'; Type = 'CimSession' })
+        Add-Type -TypeDefinition "namespace CALMERIAProvider { $($classes -join "`n") }"
+    }
+
+    if (-not (Test-Path -LiteralPath $script:HelpFile))
+    {
+        $seedState = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
+        $commands = foreach ($name in $script:Cmdlets.Keys)
         {
-            "<command:parameter required=`"false`" position=`"named`"><maml:name>$($parameter.Name)</maml:name><command:parameterValue required=`"true`">$($parameter.Type)</command:parameterValue></command:parameter>"
-        }
-        $text = [Security.SecurityElement]::Escape("$($spec.Synopsis) $behaviour With -CimSession it works on the host of that CIM session.")
-        @"
+            $spec = $script:Cmdlets[$name]
+            $first = $spec.Parameters[0].Name
+            $example = @($seedState.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
+            $exampleValue = if ($example) { $example.$first } else { 'HOST_0' }
+            $link = if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" } else { 'about_CALMERIAProvider' }
+            $behaviour = switch ($spec.Kind)
+            {
+                'Get' { "Returns the $($spec.Noun) objects that match the handles given (all of them when none is given), and writes an error when none matches." }
+                'Save' { "Writes the $($spec.Noun) objects that match the handles given to the XML file, and writes an error when none matches." }
+                'SetXml' { "Reads the XML file (an error when it is missing, not valid XML or of another kind) and applies each of its items to the $($spec.Noun) object it names." }
+                'Set' { "Changes the given settings of the $($spec.Noun) object named by $first." }
+                'Add' { "Adds a $($spec.Noun) object made from the values given, after checking the handles it refers to." }
+                'Remove' { "Removes the $($spec.Noun) objects that match all the values given, and writes an error when none matches." }
+                default { "Works on the $($spec.Noun) objects of the host named by the parameters, and checks its input first." }
+            }
+            $parameters = foreach ($parameter in @($spec.Parameters) + [pscustomobject]@{ Name = 'CimSession'; Type = 'CimSession' })
+            {
+                "<command:parameter required=`"false`" position=`"named`"><maml:name>$($parameter.Name)</maml:name><command:parameterValue required=`"true`">$($parameter.Type)</command:parameterValue></command:parameter>"
+            }
+            $text = [Security.SecurityElement]::Escape("$($spec.Synopsis) $behaviour With -CimSession it works on the host of that CIM session.")
+            @"
 <command:command xmlns:maml="http://schemas.microsoft.com/maml/2004/10" xmlns:command="http://schemas.microsoft.com/maml/dev/command/2004/10" xmlns:dev="http://schemas.microsoft.com/maml/dev/2004/10">
 <command:details><command:name>$name</command:name><maml:description><maml:para>$($spec.Synopsis)</maml:para></maml:description></command:details>
 <maml:description><maml:para>$text</maml:para></maml:description>
@@ -650,10 +660,11 @@ if (-not (Test-Path -LiteralPath $script:HelpFile))
 <command:relatedLinks><maml:navigationLink><maml:linkText>$link</maml:linkText><maml:uri></maml:uri></maml:navigationLink></command:relatedLinks>
 </command:command>
 "@
+        }
+        $partFile = "$($script:HelpFile).$([guid]::NewGuid()).part"
+        Set-Content -LiteralPath $partFile -Value "<?xml version=`"1.0`" encoding=`"utf-8`"?>`n<helpItems schema=`"maml`" xmlns=`"http://msh`">`n$($commands -join "`n")`n</helpItems>"
+        Move-Item -LiteralPath $partFile -Destination $script:HelpFile -Force
     }
-    $partFile = "$($script:HelpFile).$PID.part"
-    Set-Content -LiteralPath $partFile -Value "<?xml version=`"1.0`" encoding=`"utf-8`"?>`n<helpItems schema=`"maml`" xmlns=`"http://msh`">`n$($commands -join "`n")`n</helpItems>"
-    Move-Item -LiteralPath $partFile -Destination $script:HelpFile -Force
 }
 
 foreach ($name in $script:Cmdlets.Keys)
@@ -666,7 +677,8 @@ foreach ($name in $script:Cmdlets.Keys)
 # .EXTERNALHELP $($script:HelpFile)
 $(if ($advanced) { '[CmdletBinding(PositionalBinding = $false)]' })
 param($($declarations -join ', '))
-Invoke-CALMERIACmdlet -Name '$name' -Bound `$PSBoundParameters
+`$bound = `$PSBoundParameters
+Invoke-Locked { Invoke-CALMERIACmdlet -Name '$name' -Bound `$bound }
 "@
     Set-Item -Path "function:script:$name" -Value $ExecutionContext.SessionState.Module.NewBoundScriptBlock([scriptblock]::Create($body))
 }
