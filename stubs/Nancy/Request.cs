@@ -29,7 +29,6 @@ namespace Nancy
     {
         public string Key { get; set; }
         public string Name { get; set; }
-        public string ContentType { get; set; }
         public Stream Value { get; set; }
     }
 
@@ -88,7 +87,6 @@ namespace Nancy.Extensions
                 {
                     Key = HeaderUtilities.RemoveQuotes(disposition.Name).Value,
                     Name = HeaderUtilities.RemoveQuotes(disposition.FileName).Value,
-                    ContentType = section.ContentType,
                     Value = value
                 });
             }

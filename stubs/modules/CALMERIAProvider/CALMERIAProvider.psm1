@@ -610,10 +610,11 @@ foreach ($line in ($script:CmdletTable -split "`r?`n" | Where-Object { $_.Trim()
 $script:HelpFile = Join-Path ([IO.Path]::GetTempPath()) ('CALMERIAProvider-help-{0}.xml' -f (Get-Item -LiteralPath $PSCommandPath).LastWriteTimeUtc.Ticks)
 
 Invoke-Locked {
+    $seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
+
     # The agent answers objects whose properties are real properties: one class a noun, made from the inventory.
     if (-not ('CALMERIAProvider.CALMERIAAdapter' -as [type]))
     {
-        $seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
         $classes = foreach ($noun in $seed.PSObject.Properties)
         {
             $properties = foreach ($property in @($noun.Value)[0].PSObject.Properties)
@@ -628,12 +629,11 @@ Invoke-Locked {
 
     if (-not (Test-Path -LiteralPath $script:HelpFile))
     {
-        $seedState = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
         $commands = foreach ($name in $script:Cmdlets.Keys)
         {
             $spec = $script:Cmdlets[$name]
             $first = $spec.Parameters[0].Name
-            $example = @($seedState.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
+            $example = @($seed.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
             $exampleValue = if ($example) { $example.$first } else { 'HOST_0' }
             $link = if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" } else { 'about_CALMERIAProvider' }
             $behaviour = switch ($spec.Kind)
