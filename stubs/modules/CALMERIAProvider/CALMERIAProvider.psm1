@@ -9,6 +9,7 @@
 #>
 
 $script:SeedFile = Join-Path $PSScriptRoot 'inventory.json'
+$script:Seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
 $script:StateFile = if ($env:CALMERIA_PROVIDER_STATE) { $env:CALMERIA_PROVIDER_STATE } else { Join-Path ([IO.Path]::GetTempPath()) 'calmeria-provider-state.json' }
 
 $script:CmdletTable = @'
@@ -173,6 +174,11 @@ function Invoke-Locked([scriptblock]$Script)
 {
     [System.Threading.Monitor]::Enter([AppDomain]::CurrentDomain)
     try { & $Script } finally { [System.Threading.Monitor]::Exit([AppDomain]::CurrentDomain) }
+}
+
+function New-Handle([string]$Prefix)
+{
+    '{0}_{1}' -f $Prefix, [guid]::NewGuid().ToString('N').Substring(0, 8)
 }
 
 function Write-CALMERIAError([string]$Message, [string]$Category = 'ObjectNotFound')
@@ -397,10 +403,10 @@ function Invoke-CALMERIACmdlet([string]$Name, $Bound)
                 Write-CALMERIAError "A $noun object with these values exists already." 'ResourceExists'
                 return
             }
-            $template = @($state.$noun) + @((Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json).$noun) | Select-Object -First 1
+            $template = @($state.$noun) + @($script:Seed.$noun) | Select-Object -First 1
             $new = $template | Select-Object *
             $key = @($new.PSObject.Properties)[0].Name
-            if (-not $values.ContainsKey($key)) { $new.$key = '{0}_{1}' -f $noun.ToUpper(), [guid]::NewGuid().ToString('N').Substring(0, 8) }
+            if (-not $values.ContainsKey($key)) { $new.$key = New-Handle $noun.ToUpper() }
             foreach ($property in $values.Keys) { $new.$property = $values[$property] }
             $state.$noun = @($state.$noun) + $new
             Write-CALMERIAState $state
@@ -542,7 +548,7 @@ function Invoke-CALMERIACmdlet([string]$Name, $Bound)
                 return
             }
             $session = @($state.$noun)[0] | Select-Object *
-            $session.SessionHandle = 'SESSION_' + [guid]::NewGuid().ToString('N').Substring(0, 8)
+            $session.SessionHandle = New-Handle 'SESSION'
             $session.UniqueId = [string]$Bound['UniqueId']
             $session.TargetPortalHandle = [string]$Bound['iSCSITargetPortalHandle']
             $session.SessionState = '1'
@@ -569,7 +575,7 @@ function Invoke-CALMERIACmdlet([string]$Name, $Bound)
             if ($iface.Count -eq 0)
             {
                 $iface = @(@($state.$noun)[0] | Select-Object *)
-                $iface[0].Handle = 'IFACE_' + [guid]::NewGuid().ToString('N').Substring(0, 8)
+                $iface[0].Handle = New-Handle 'IFACE'
                 $state.$noun = @($state.$noun) + $iface[0]
             }
             $changes = Get-PropertyFilter $state $noun $Bound @('ResultMessage', 'Handle')
@@ -610,12 +616,11 @@ foreach ($line in ($script:CmdletTable -split "`r?`n" | Where-Object { $_.Trim()
 $script:HelpFile = Join-Path ([IO.Path]::GetTempPath()) ('CALMERIAProvider-help-{0}.xml' -f (Get-Item -LiteralPath $PSCommandPath).LastWriteTimeUtc.Ticks)
 
 Invoke-Locked {
-    $seed = Get-Content -Raw -LiteralPath $script:SeedFile | ConvertFrom-Json
 
     # The agent answers objects whose properties are real properties: one class a noun, made from the inventory.
     if (-not ('CALMERIAProvider.CALMERIAAdapter' -as [type]))
     {
-        $classes = foreach ($noun in $seed.PSObject.Properties)
+        $classes = foreach ($noun in $script:Seed.PSObject.Properties)
         {
             $properties = foreach ($property in @($noun.Value)[0].PSObject.Properties)
             {
@@ -633,7 +638,7 @@ Invoke-Locked {
         {
             $spec = $script:Cmdlets[$name]
             $first = $spec.Parameters[0].Name
-            $example = @($seed.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
+            $example = @($script:Seed.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
             $exampleValue = if ($example) { $example.$first } else { 'HOST_0' }
             $link = if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" } else { 'about_CALMERIAProvider' }
             $behaviour = switch ($spec.Kind)
