@@ -13,7 +13,7 @@ namespace PowerShellCmdletsRestServer
     {
         public override void Configure(INancyEnvironment environment)
         {
-            environment.Diagnostics(true, "DIAGNOSTICS_PASSWORD");
+            environment.Diagnostics(true, System.Environment.GetEnvironmentVariable("DIAGNOSTICS_PASSWORD"));
             environment.Tracing(true, true);
 
             base.Configure(environment);

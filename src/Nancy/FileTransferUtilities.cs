@@ -17,7 +17,7 @@ namespace PowerShellCmdletsRestServer
         /* Wraps a value in a single-quoted PowerShell literal so it cannot break out of the script. */
         private static string QuoteLiteral(string value)
         {
-            return "'" + (value ?? "").Replace("'", "''") + "'";
+            return "'" + PowerShellScriptUtilities.EscapeSingleQuotedContent(value ?? "") + "'";
         }
 
         private static string CreateWindowsFileTransferDirPath(MainModel model)

@@ -35,7 +35,7 @@ namespace PowerShellCmdletsRestServer
 	public class EventLogOutput : OutputAbstract
 	{
 		private EventLog eventLog;
-		private static int eventId;
+		private static ushort eventId; /* EventLog takes ids 0..65535: the counter wraps within them. */
 
 		public EventLogOutput()
 		{ 

@@ -11,6 +11,9 @@ namespace PowerShellCmdletsRestServer
         [DllImport("advapi32.dll")]
         private static extern bool LogonUser(string userName, string domainName, string password, int logonType, int logonProvider, ref IntPtr phToken);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr handle);
+
         public ClaimsPrincipal Validate(string username, string password)
         {
             string user = "";
@@ -36,6 +39,10 @@ namespace PowerShellCmdletsRestServer
         {
             IntPtr ptr = IntPtr.Zero;
             bool success = LogonUser(userName, domain, password, 2, 0, ref ptr);
+            if (success)
+            {
+                CloseHandle(ptr);
+            }
             return success;
         }
 

@@ -55,7 +55,7 @@ namespace PowerShellCmdletsRestServer
                 {
                     // cmdlet parameters that are arrays need to have the array values appended as
                     // individual parameter values following the parameter itself, and the array
-                    // values should not be surrounded by quotes.
+                    // values are quoted one by one like any other value.
                     if (value.GetType().Name.Contains("[]"))
                     {
                         script += "-" + prop.Name + " ";
@@ -63,7 +63,7 @@ namespace PowerShellCmdletsRestServer
                                                               .Select(x => x.ToString()).ToArray();
                         foreach (var val in valArr)
                         {
-                            script += val + " ";
+                            script += $"'{EscapeSingleQuotedContent(val)}' ";
                         }
                     }
                     else if (value.GetType().Name.Contains("Boolean"))

@@ -3,7 +3,11 @@
  * as libadvapi32.dll.so beside the program. It accepts exactly one account: the user name in the
  * environment variable LOGONUSER_STUB_USER with the password in LOGONUSER_STUB_PASSWORD, whatever
  * the domain. Everything else is refused, and so is every sign-in when either variable is unset or empty.
+ * The token of an accepted sign-in is a real handle (a descriptor open on /dev/null) that the caller
+ * releases with CloseHandle (stubs/kernel32).
  */
+#include <fcntl.h>
+#include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -16,12 +20,16 @@ int LogonUser(const char *userName, const char *domainName, const char *password
     (void) domainName;
     (void) logonType;
     (void) logonProvider;
-    (void) token;
 
     if (acceptedUser == NULL || acceptedPassword == NULL || *acceptedUser == '\0' || *acceptedPassword == '\0' ||
         userName == NULL || password == NULL)
     {
         return 0;
     }
-    return strcmp(userName, acceptedUser) == 0 && strcmp(password, acceptedPassword) == 0;
+    if (strcmp(userName, acceptedUser) != 0 || strcmp(password, acceptedPassword) != 0)
+    {
+        return 0;
+    }
+    *token = (void *) (intptr_t) open("/dev/null", O_RDONLY);
+    return 1;
 }

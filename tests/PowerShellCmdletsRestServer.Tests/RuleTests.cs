@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using System.Reflection;
 using PowerShellCmdletsRestServer;
 using Xunit;
 
@@ -13,18 +16,26 @@ namespace PowerShellCmdletsRestServer.Tests
             var model = new StartCALMERIAFuncDiagnostic_Model
             {
                 UniqueId = "it's",
-                DiagTests = new[] { "Registers", "LED" },
+                DiagTests = new[] { "Registers", "LED", "Loopback MAC" },
                 Identifier = "not-a-parameter",
                 ConnInfo = new ConnectionModel()
             };
             string script = PowerShellScriptUtilities.CreateScriptWithCmdletAndParameters("Start-CALMERIAFuncDiagnostic", model, true);
 
-            Assert.Contains("Start-CALMERIAFuncDiagnostic -CimSession $Session -UniqueId 'it''s' -DiagTests Registers LED ", script);
+            Assert.Contains("Start-CALMERIAFuncDiagnostic -CimSession $Session -UniqueId 'it''s' -DiagTests 'Registers' 'LED' 'Loopback MAC' ", script);
             Assert.DoesNotContain("Identifier", script);
             Assert.DoesNotContain("ConnInfo", script);
 
             string withBool = PowerShellScriptUtilities.CreateScriptWithCmdletAndParameters("Update-CALMERIAFirmware", new UpdateCALMERIAFirmware_Model { Reset = false }, false);
             Assert.EndsWith("\nUpdate-CALMERIAFirmware -Reset $false ", withBool);
+        }
+
+        [Fact]
+        public void RemoteTransferScriptsKeepMachineNamesLiteral()
+        {
+            MethodInfo quoteLiteral = typeof(FileTransferUtilities).GetMethod("QuoteLiteral", BindingFlags.NonPublic | BindingFlags.Static);
+            string literal = (string) quoteLiteral.Invoke(null, new object[] { "O\u2019Brien-PC" });
+            Assert.Equal("O\u2019Brien-PC", PowerShell.Create().AddScript(literal).Invoke().Single().ToString());
         }
 
         [Fact]

@@ -42,6 +42,19 @@ namespace PowerShellCmdletsRestServer.Tests
                 JObject refused = await server.GetJson("/pingAuth", auth);
                 Assert.Equal("UnauthorizedAccessException", (string) refused["Error"]["Type"]);
             }
+
+            // Each sign-in closes its logon token (the sign-in stand-in's token is a descriptor on /dev/null).
+            int tokensBefore = OpenLogonTokens();
+            for (int i = 0; i < 10; i++)
+            {
+                await server.GetJson("/pingAuth", ServerFixture.Basic(ServerFixture.User, ServerFixture.Password));
+            }
+            Assert.True(OpenLogonTokens() < tokensBefore + 10);
+        }
+
+        private static int OpenLogonTokens()
+        {
+            return new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(fd => fd.LinkTarget == "/dev/null");
         }
 
         [Theory]
