@@ -35,7 +35,7 @@ namespace PowerShellCmdletsRestServer
             if (psObjects == null || psObjects.Count == 0)
             {
                 JObject rootObj = new JObject();
-                JObject innerObj = new JObject(); ;
+                JObject innerObj = new JObject();
                 rootObj.Add("Error", innerObj);
                 innerObj.Add("Message", "No help information found; confirm that path to CALMERIA modules is set in PSModulePath.");
                 return rootObj.ToString(Newtonsoft.Json.Formatting.None);
@@ -74,19 +74,19 @@ namespace PowerShellCmdletsRestServer
                                 {
                                     var syntax = syntaxFullCollection[i];
                                     formattedSyntax += (i == 0) ? "" : "\n\n";
-                                    formattedSyntax += ((object) syntax.Members["name"].Value).ToString();
+                                    formattedSyntax += syntax.Members["name"].Value.ToString();
                                     object paramsObj = syntax.Members["parameter"].Value;
                                     var paramsFullCollection = ConvertObjectToPsObjectArray(paramsObj);
                                     foreach (var param in paramsFullCollection)
                                     {
-                                        string name = ((object) param.Members["name"].Value).ToString();
+                                        string name = param.Members["name"].Value.ToString();
                                         if (param.Members["parameterValue"] == null)
                                         {
                                             formattedSyntax += " [-" + name + "]";
                                         }
                                         else
                                         {
-                                            string pvalue = ((object) param.Members["parameterValue"].Value).ToString();
+                                            string pvalue = param.Members["parameterValue"].Value.ToString();
                                             formattedSyntax += " [-" + name + " <" + pvalue + ">]";
                                         }
                                     }
@@ -102,8 +102,8 @@ namespace PowerShellCmdletsRestServer
                                 foreach (var example in exampleSearchItems)
                                 {
                                     string exampleStr = "";
-                                    string eTitle = ((object) example.Members["title"].Value).ToString().Trim();
-                                    string eCode = ((object) example.Members["code"].Value).ToString().Trim();
+                                    string eTitle = example.Members["title"].Value.ToString().Trim();
+                                    string eCode = example.Members["code"].Value.ToString().Trim();
                                     exampleStr += eTitle;
                                     exampleStr += "\n\n" + eCode;
                                     // add remarks
@@ -123,17 +123,17 @@ namespace PowerShellCmdletsRestServer
                                 if (members["navigationLink"] != null)    // optional
                                 {
                                     var linksMembers = members["navigationLink"].Value;
-                                    string linkText = ((object)((PSObject) linksMembers).Members["linkText"].Value).ToString();
-                                    string uri = ((object)((PSObject) linksMembers).Members["uri"].Value).ToString();
+                                    string linkText = ((PSObject) linksMembers).Members["linkText"].Value.ToString();
+                                    string uri = ((PSObject) linksMembers).Members["uri"].Value.ToString();
                                     helpMembers[member.Name] = linkText + " " + uri;
                                 }
                             }
                             else
                             {
-                                helpMembers[member.Name] = ((object) member.Value).ToString();
+                                helpMembers[member.Name] = member.Value.ToString();
                             }
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
                             helpMembers[member.Name] = "???";
                         }
@@ -144,9 +144,9 @@ namespace PowerShellCmdletsRestServer
         // Create and return top-level object
         JObject obj = new JObject();
             obj.Add("value", new JArray());
-            JArray array1 = (JArray) obj["value"];
+            JArray values = (JArray) obj["value"];
             JObject topLevelObj = new JObject();
-            array1.Add(topLevelObj);
+            values.Add(topLevelObj);
             // Fill in metadata properties
             foreach (DictionaryEntry helpMember in helpMembers)
             {
@@ -175,13 +175,13 @@ namespace PowerShellCmdletsRestServer
                             Collection<PSObject> psObjects)
         {
             JObject obj = new JObject();
-            JArray array1 = new JArray();
-            obj.Add(new JProperty("value", array1));
+            JArray values = new JArray();
+            obj.Add(new JProperty("value", values));
 
             foreach (var psObj in psObjects)
             {
                 JObject properties = new JObject();
-                array1.Add(properties);
+                values.Add(properties);
 
                 foreach (var member in psObj.Members)
                 {
@@ -196,17 +196,17 @@ namespace PowerShellCmdletsRestServer
                         }
                         else if (isArray)
                         {
-                            JArray array2 = new JArray();
-                            properties.Add(member.Name, array2);
+                            JArray memberValues = new JArray();
+                            properties.Add(member.Name, memberValues);
 
-                            string[] memberArr = (string[]) ((IEnumerable) member.Value).Cast<object>()
+                            string[] memberArr = ((IEnumerable) member.Value).Cast<object>()
                                                                                         .Select(x => x.ToString()).ToArray();
                             foreach (var m in memberArr)
                             {
                                 var v = m;
                                 if (isEnum)
                                 {
-                                    var hasEnumVal = @PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name].ContainsKey(m);
+                                    var hasEnumVal = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name].ContainsKey(m);
                                     if (hasEnumVal)
                                     {
                                         v = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name][m];
@@ -220,16 +220,16 @@ namespace PowerShellCmdletsRestServer
                                         v = "???";
                                     }
                                 }
-                                array2.Add(v);
+                                memberValues.Add(v);
                             }
                         }
                         else if (isEnum)
                         {
-                            var hasEnumVal = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name].ContainsKey(((object) member.Value).ToString());
+                            var hasEnumVal = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name].ContainsKey(member.Value.ToString());
                             string val = "???";
                             if (hasEnumVal)
                             {
-                                val = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name][((object) member.Value).ToString()];
+                                val = PowerShellEnumDefinitions.EnumsDict[defaultNoun + "." + member.Name][member.Value.ToString()];
                             }
                             else
                             {
@@ -243,7 +243,7 @@ namespace PowerShellCmdletsRestServer
                         else
                         {
                             properties.Add(new JProperty(
-                                member.Name, ((object) member.Value).ToString()));
+                                member.Name, member.Value.ToString()));
                         }
                     }
                 }
@@ -267,9 +267,7 @@ namespace PowerShellCmdletsRestServer
                         string[] valArr = null;
                         if (returnVal.Value.GetType().Name == nameof(PSObject))
                         {
-                            var t  = ((PSObject) returnVal.Value).BaseObject;
-                            IEnumerable enumerable = (IEnumerable) t;
-                            valArr = enumerable.Cast<object>().Select(x => x.ToString()).ToArray();
+                            valArr = ((IEnumerable) ((PSObject) returnVal.Value).BaseObject).Cast<object>().Select(x => x.ToString()).ToArray();
                         }
                         else
                         {
@@ -278,13 +276,12 @@ namespace PowerShellCmdletsRestServer
                         }
                         foreach (var val in valArr)
                         {
-                            var v = val;
-                            array.Add(v);
+                            array.Add(val);
                         }
                     }
                     else
                     {
-                        string valStr = ((object) returnVal.Value)?.ToString();
+                        string valStr = returnVal.Value?.ToString();
                         obj.Add(returnVal.Name, valStr);
                     }
                 }
@@ -292,7 +289,7 @@ namespace PowerShellCmdletsRestServer
             if (obj.Count == 0)
             {
                 // Couldn't find any return value object; return ToString
-                obj.Add("ResultMessage", ((object) psObject).ToString());
+                obj.Add("ResultMessage", psObject.ToString());
             }
             return obj.ToString(Newtonsoft.Json.Formatting.None);
         }
