@@ -12,11 +12,11 @@ namespace PowerShellCmdletsRestServer
 
       // Set up event logging
       EventLog eventLog = new EventLog();
-      if (!EventLog.SourceExists("MiviBex PowerShell Cmdlets REST Server"))
+      if (!EventLog.SourceExists(ServiceUtils.SERVICE_NAME))
       {
-        EventLog.CreateEventSource("MiviBex PowerShell Cmdlets REST Server", "");
+        EventLog.CreateEventSource(ServiceUtils.SERVICE_NAME, "");
       }
-      eventLog.Source = "MiviBex PowerShell Cmdlets REST Server";
+      eventLog.Source = ServiceUtils.SERVICE_NAME;
       eventLog.Log = "";
     }
 
