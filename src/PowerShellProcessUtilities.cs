@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Management.Automation;
+using System.Threading.Tasks;
 
 namespace PowerShellCmdletsRestServer
 {
@@ -28,9 +29,10 @@ namespace PowerShellCmdletsRestServer
 
         public static void CreateAndStartProcess(ProcessStartInfo startInfo, string errLogTitle)
         {
-            Process process = Process.Start(startInfo);
+            using Process process = Process.Start(startInfo);
+            Task<string> stdErrorRead = process.StandardError.ReadToEndAsync();
             string stdOutput = process.StandardOutput.ReadToEnd();
-            string stdError = process.StandardError.ReadToEnd();
+            string stdError = stdErrorRead.Result;
             process.WaitForExit();
 
             EntryPoint.logger.write(errLogTitle + ": processArgs: " + startInfo.Arguments, true);

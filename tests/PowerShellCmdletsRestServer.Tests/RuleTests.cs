@@ -1,7 +1,10 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using System.Reflection;
+using System.Threading.Tasks;
 using PowerShellCmdletsRestServer;
 using Xunit;
 
@@ -36,6 +39,16 @@ namespace PowerShellCmdletsRestServer.Tests
             MethodInfo quoteLiteral = typeof(FileTransferUtilities).GetMethod("QuoteLiteral", BindingFlags.NonPublic | BindingFlags.Static);
             string literal = (string) quoteLiteral.Invoke(null, new object[] { "O\u2019Brien-PC" });
             Assert.Equal("O\u2019Brien-PC", PowerShell.Create().AddScript(literal).Invoke().Single().ToString());
+        }
+
+        [Fact]
+        public async Task PowerShellProcessWithLargeErrorOutputFailsInsteadOfHanging()
+        {
+            EntryPoint.logger = new FileLogOutput();
+            var startInfo = new ProcessStartInfo("sh") { ArgumentList = { "-c", "head -c 200000 /dev/zero >&2; echo done" }, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            Task run = Task.Run(() => Assert.Throws<RuntimeException>(() => PowerShellProcessUtilities.CreateAndStartProcess(startInfo, "large error output")));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))));
+            await run;
         }
 
         [Fact]
