@@ -23,9 +23,9 @@ namespace PowerShellCmdletsRestServer
       });
 
       Get("/pingAuth", _ => {
+        this.RequiresAuthentication();
         try
         {
-          this.RequiresAuthentication();
           JObject j = new JObject(new JProperty("value", "ping with auth!"));
           return j.ToString(Formatting.None);
         }

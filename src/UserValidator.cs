@@ -16,7 +16,7 @@ namespace PowerShellCmdletsRestServer
 
         public ClaimsPrincipal Validate(string username, string password)
         {
-            string user = "";
+            string user = username;
             string domain = "";
             if (username != null)
             {

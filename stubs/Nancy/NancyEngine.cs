@@ -50,6 +50,10 @@ namespace Nancy
                                    ?? conventions.StaticContentsConventions.Select(c => c(context, AppContext.BaseDirectory)).FirstOrDefault(r => r != null)
                                    ?? await InvokeRoute(context);
             }
+            catch (Nancy.Security.RouteExecutionEarlyExitException e)
+            {
+                context.Response = e.Response;
+            }
             catch (Exception e)
             {
                 bool displayErrorTraces = environment.GetValue("Tracing.DisplayErrorTraces", false);

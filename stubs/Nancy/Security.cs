@@ -9,7 +9,7 @@ namespace Nancy.Security
     public static class ModuleSecurity
     {
         /* In a module's constructor: a before-hook answering 401 without an authenticated user.
-           Inside a route: checked at once, throwing when there is none. */
+           Inside a route: checked at once, ending the route with that 401 when there is none. */
         public static void RequiresAuthentication(this NancyModule module)
         {
             if (module.Context == null)
@@ -18,7 +18,7 @@ namespace Nancy.Security
             }
             else if (!IsAuthenticated(module.Context.CurrentUser))
             {
-                throw new UnauthorizedAccessException("Authentication is required.");
+                throw new RouteExecutionEarlyExitException(new Response { StatusCode = HttpStatusCode.Unauthorized });
             }
         }
 
@@ -26,6 +26,17 @@ namespace Nancy.Security
         {
             return user?.Identity != null && user.Identity.IsAuthenticated;
         }
+    }
+
+    /* Ends a route early with the response it carries; the engine answers with that response. */
+    public class RouteExecutionEarlyExitException : Exception
+    {
+        public RouteExecutionEarlyExitException(Response response)
+        {
+            Response = response;
+        }
+
+        public Response Response { get; }
     }
 }
 

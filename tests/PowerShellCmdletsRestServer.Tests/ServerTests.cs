@@ -33,14 +33,16 @@ namespace PowerShellCmdletsRestServer.Tests
         }
 
         [Fact]
-        public async Task PingAuthAcceptsOnlyTheAccountInDomainForm()
+        public async Task PingAuthAcceptsOnlyTheAccountWithOrWithoutDomain()
         {
             Assert.Equal("ping with auth!", (string) (await server.GetJson("/pingAuth", ServerFixture.Basic(ServerFixture.User, ServerFixture.Password)))["value"]);
+            Assert.Equal("ping with auth!", (string) (await server.GetJson("/pingAuth", ServerFixture.Basic("tester", ServerFixture.Password)))["value"]);
 
-            foreach (var auth in new[] { null, ServerFixture.Basic(ServerFixture.User, "wrong"), ServerFixture.Basic("tester", ServerFixture.Password) })
+            foreach (var auth in new[] { null, ServerFixture.Basic(ServerFixture.User, "wrong") })
             {
-                JObject refused = await server.GetJson("/pingAuth", auth);
-                Assert.Equal("UnauthorizedAccessException", (string) refused["Error"]["Type"]);
+                HttpResponseMessage refused = await server.Send(HttpMethod.Get, "/pingAuth", null, auth);
+                Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
+                Assert.Equal("Basic realm=\"MainRealm\"", refused.Headers.WwwAuthenticate.ToString());
             }
 
             // Each sign-in closes its logon token (the sign-in stand-in's token is a descriptor on /dev/null).
@@ -84,7 +86,7 @@ namespace PowerShellCmdletsRestServer.Tests
             JObject action = (JObject) (await server.GetJson("/help/calmerianic/StartCALMERIANicDiagnostic"))["value"][0];
             Assert.Equal("Start-CALMERIANicDiagnostic", (string) action["Name"]);
             Assert.Contains("Start-CALMERIANicDiagnostic -UniqueId", (string) action["Examples"][0]);
-            Assert.Equal("Get-CALMERIANic", (string) action["RelatedLinks"]);
+            Assert.Equal("Get-CALMERIANic\nabout_CALMERIAProvider", (string) action["RelatedLinks"]);
             Assert.DoesNotContain("???", action.ToString());
 
             Assert.Equal("KeyNotFoundException", (string) (await server.GetJson("/help/NoSuchEndpoint"))["Error"]["Type"]);
