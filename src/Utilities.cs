@@ -122,10 +122,9 @@ namespace PowerShellCmdletsRestServer
                                 PSMemberInfoCollection<PSMemberInfo> members = ((PSObject) member.Value).Members;
                                 if (members["navigationLink"] != null)    // optional
                                 {
-                                    var linksMembers = members["navigationLink"].Value;
-                                    string linkText = ((PSObject) linksMembers).Members["linkText"].Value.ToString();
-                                    string uri = ((PSObject) linksMembers).Members["uri"].Value.ToString();
-                                    helpMembers[member.Name] = linkText + " " + uri;
+                                    var linksMembers = ConvertObjectToPsObjectArray(members["navigationLink"].Value);
+                                    helpMembers[member.Name] = string.Join("\n", linksMembers.Select(link =>
+                                        (link.Members["linkText"].Value.ToString() + " " + link.Members["uri"].Value.ToString()).Trim()));
                                 }
                             }
                             else
@@ -338,7 +337,7 @@ namespace PowerShellCmdletsRestServer
             {
                 string script = PowerShellScriptUtilities.CreateSciptWithPSModulePath();
                 script += $"\nGet-Help -Name '{PowerShellScriptUtilities.EscapeSingleQuotedContent(cmdlet)}';";
-                var powerShell = PowerShell.Create();
+                using var powerShell = PowerShell.Create();
                 powerShell.AddScript(script);
                 Collection<PSObject> results = powerShell.Invoke();
                 cmdOutput = CreateHelpJson(results);
@@ -508,7 +507,7 @@ namespace PowerShellCmdletsRestServer
 
                     var targetFile = FileHandler.GetTargetFile(model.Identifier);
 
-                    var file = new System.IO.FileStream(targetFile, System.IO.FileMode.Open);
+                    var file = new System.IO.FileStream(targetFile, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                     var response = new Nancy.Responses.StreamResponse(() => file,
                                                     Nancy.MimeTypes.GetMimeType(model.Identifier));

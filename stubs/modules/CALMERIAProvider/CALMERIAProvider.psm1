@@ -640,7 +640,7 @@ Invoke-Locked {
             $first = $spec.Parameters[0].Name
             $example = @($script:Seed.($spec.Noun) | Where-Object { $_.$first }) | Select-Object -First 1
             $exampleValue = if ($example) { $example.$first } else { 'HOST_0' }
-            $link = if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" } else { 'about_CALMERIAProvider' }
+            $links = @(if ($script:Cmdlets.ContainsKey("Get-$($spec.Noun)") -and $name -ne "Get-$($spec.Noun)") { "Get-$($spec.Noun)" }) + 'about_CALMERIAProvider'
             $behaviour = switch ($spec.Kind)
             {
                 'Get' { "Returns the $($spec.Noun) objects that match the handles given (all of them when none is given), and writes an error when none matches." }
@@ -662,7 +662,7 @@ Invoke-Locked {
 <maml:description><maml:para>$text</maml:para></maml:description>
 <command:syntax><command:syntaxItem><maml:name>$name</maml:name>$($parameters -join '')</command:syntaxItem></command:syntax>
 <command:examples><command:example><maml:title>-------------------------- EXAMPLE 1 --------------------------</maml:title><dev:code>$name -$first $exampleValue</dev:code><dev:remarks><maml:para>Runs $name for the $first $exampleValue of the inventory.</maml:para></dev:remarks></command:example></command:examples>
-<command:relatedLinks><maml:navigationLink><maml:linkText>$link</maml:linkText><maml:uri></maml:uri></maml:navigationLink></command:relatedLinks>
+<command:relatedLinks>$(($links | ForEach-Object { "<maml:navigationLink><maml:linkText>$_</maml:linkText><maml:uri></maml:uri></maml:navigationLink>" }) -join '')</command:relatedLinks>
 </command:command>
 "@
         }
