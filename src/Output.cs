@@ -17,7 +17,7 @@ namespace PowerShellCmdletsRestServer
 			}
 		}
 
-		public void write(String line, EventLogEntryType type)
+		public virtual void write(String line, EventLogEntryType type)
 		{
 			write(line);
 		}
@@ -49,7 +49,7 @@ namespace PowerShellCmdletsRestServer
 			eventLog.WriteEntry(line, EventLogEntryType.Information, eventId++);
 		}
 
-		public void write(String line, EventLogEntryType type)
+		public override void write(String line, EventLogEntryType type)
 		{
 			eventLog.WriteEntry(line, type, eventId++);
 		}
