@@ -100,8 +100,9 @@ namespace PowerShellCmdletsRestServer
          */
         private static void TransferFileFromRemoteWindowsSystem(MainModel model, string uuidFilename)
         {
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = RunspaceFactory.CreateRunspace();
+            using PowerShell ps = PowerShell.Create();
+            using Runspace runspace = RunspaceFactory.CreateRunspace();
+            ps.Runspace = runspace;
             ps.Runspace.Open();
 
             ConnectionModel connInfo = model.ConnInfo;
@@ -141,8 +142,9 @@ namespace PowerShellCmdletsRestServer
 
         private static void TransferFileToRemoteWindowsSystem(MainModel model, string uuidFilename)
         {
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = RunspaceFactory.CreateRunspace();
+            using PowerShell ps = PowerShell.Create();
+            using Runspace runspace = RunspaceFactory.CreateRunspace();
+            ps.Runspace = runspace;
             ps.Runspace.Open();
 
             ConnectionModel connInfo = model.ConnInfo;
@@ -186,7 +188,7 @@ namespace PowerShellCmdletsRestServer
          */
         public static string GetTempDirectoryOnRemoteWindowsMachine(MainModel model)
         {
-            PowerShell ps = PowerShell.Create();
+            using PowerShell ps = PowerShell.Create();
             ps.Runspace = RunspaceFactory.CreateRunspace();
             ps.Runspace.Open();
 
@@ -218,8 +220,9 @@ namespace PowerShellCmdletsRestServer
 
         private static void CreateFileTransferDirectoryOnWindows(MainModel model)
         {
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = RunspaceFactory.CreateRunspace();
+            using PowerShell ps = PowerShell.Create();
+            using Runspace runspace = RunspaceFactory.CreateRunspace();
+            ps.Runspace = runspace;
             ps.Runspace.Open();
 
             ConnectionModel connInfo = model.ConnInfo;
